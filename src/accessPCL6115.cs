@@ -192,7 +192,7 @@ namespace PCL6115_EV2S
         public void Close()
         {
             // Refused while an operation runs, so the handle stays open underneath it.
-            if(PCL6115EV_on == true && PCL6115EV_stop == false){
+            if(PCL6115EV_on == true && PCL6115EV_stop == true){
                 hFTDI.LSI_Close();
                 PCL6115EV_on = false;
             }
