@@ -6,7 +6,8 @@ namespace PCL6115_EV2S
 {
     /// <summary>
     /// Writes and commands are queued in PileUpBuffer and go out together only when SendUsb runs. A
-    /// read sends whatever is already queued ahead of its own frame, in the same transfer.
+    /// read sends whatever is already queued ahead of its own frame, in the same transfer, or just
+    /// before it when the buffer has no room left for the frame.
     /// </summary>
     public class accessPCL6115
     {
@@ -217,6 +218,9 @@ namespace PCL6115_EV2S
             if(PCL6115EV_on == false || PCL6115EV_stop == true){
                 return( FTDI.FT_STATUS.FT_OTHER_ERROR );
             }
+            if(PileUpindex + 24 > BUFFER_MAX){	// no room behind the queue: send it first
+                SendUsb();
+            }
 			//	read status register
             PileUpBuffer[PileUpindex++] = 0x80;
             PileUpBuffer[PileUpindex++] = 0x00;
@@ -274,6 +278,9 @@ namespace PCL6115_EV2S
             uint	numBytesRead = 0;
             if(PCL6115EV_on == false || PCL6115EV_stop == true){
                 return( FTDI.FT_STATUS.FT_OTHER_ERROR );
+            }
+            if(PileUpindex + 15 > BUFFER_MAX){	// no room behind the queue: send it first
+                SendUsb();
             }
 	        // read command register
             PileUpBuffer[PileUpindex++] = 0x80;
@@ -373,7 +380,7 @@ namespace PCL6115_EV2S
             if(PCL6115EV_on == false){	// no port open
                 return;
             }
-            if(PileUpindex + 8 < BUFFER_MAX && BuffOver == false){	// There is space in the buffer
+            if(PileUpindex + 11 <= BUFFER_MAX && BuffOver == false){	// There is space in the buffer
       			// write command
                 PileUpBuffer[PileUpindex++] = 0x80;
                 PileUpBuffer[PileUpindex++] = 0x00;

@@ -187,6 +187,34 @@ public class BoardTests : IDisposable
     }
 
     [Fact]
+    public void Commands_and_reads_fit_behind_a_nearly_full_queue()
+    {
+        for (uint i = 0; i < 61; i++)
+        {
+            board.Write_REG(board.WRCMP1, i);      // 915 bytes
+        }
+        for (int i = 0; i < 10; i++)
+        {
+            board.Write_COM(73);                   // 9 fit, up to 1014 bytes
+        }
+        board.SendUsb();
+        Assert.Equal(60u, Read(board.RRCMP1));
+        for (uint i = 0; i < 67; i++)
+        {
+            board.Write_REG(board.WRCMP1, i);      // 1005 bytes
+        }
+        Assert.Equal(0x08u, MainStatus());
+        Assert.Equal(66u, Read(board.RRCMP1));
+        for (uint i = 0; i < 66; i++)
+        {
+            board.Write_REG(board.WRCMP1, i);      // 990 bytes
+        }
+        board.Write_COM(73);
+        board.Write_COM(73);                       // 1012 bytes
+        Assert.Equal(65u, Read(board.RRCMP1));
+    }
+
+    [Fact]
     public void Open_fails_without_the_board()
     {
         Dispose();
