@@ -56,6 +56,7 @@ namespace PCL6115_EV2S
             ftStatus = ftHandle.Write(writeArray, numBytesToWrite, ref numBytesWritten);
             if (ftStatus != FTDI.FT_STATUS.FT_OK) {
               Debug.WriteLine("Error: FTDI.Write! [ " + ftStatus.ToString() + " ]");
+              ftHandle.Close();
               return ftStatus;
             }
             return ftStatus;
@@ -95,9 +96,12 @@ namespace PCL6115_EV2S
             FTDI.FT_STATUS ftStatus;
             UInt32 rxBytes  = 0;
             UInt32 lastRxBytes = 0;
+            UInt32 totalBytesRead = 0;
+            int    startTime = Environment.TickCount;
 
             // Polls every 10 ms until the count is non-zero and unchanged between two polls. For
-            // example, counts 0, 6, 6 leave the loop with 6 bytes after about 30 ms.
+            // example, counts 0, 6, 6 leave the loop with 6 bytes after about 30 ms. With no reply
+            // within the 1000 ms read timeout, it fails.
             do{
               System.Threading.Thread.Sleep(10);
               lastRxBytes = rxBytes;
@@ -106,24 +110,32 @@ namespace PCL6115_EV2S
                 Debug.WriteLine("Error: FTDI.GetRxBytesAvailable! [" + ftStatus.ToString() + "]");
                 return(ftStatus);
               }
+              if( rxBytes == 0 && Environment.TickCount - startTime >= 1000 ) {
+                Debug.WriteLine("Error: FTDI.GetRxBytesAvailable! [ no reply ]");
+                return(FTDI.FT_STATUS.FT_OTHER_ERROR);
+              }
             }while( lastRxBytes != rxBytes || rxBytes == 0 );
             
-            // dataBuffer must hold at least the bytes available. Reading repeats until none remain
-            // queued.
+            // dataBuffer must hold all the bytes that arrive. Reading repeats until none remain
+            // queued, each read placed after the one before.
+            byte[] readBuffer = new byte[dataBuffer.Length];
             do{
               System.Threading.Thread.Sleep(0);
               lastRxBytes = rxBytes;
-              ftStatus = ftHandle.Read(dataBuffer, lastRxBytes, ref numBytesRead);
+              ftStatus = ftHandle.Read(readBuffer, lastRxBytes, ref numBytesRead);
               if( ftStatus != FTDI.FT_STATUS.FT_OK ) {
                 Debug.WriteLine("Error: FTDI.Read! [" + ftStatus.ToString() + "]");
                 return(ftStatus);
               }
+              Array.Copy(readBuffer, 0, dataBuffer, totalBytesRead, numBytesRead);
+              totalBytesRead += numBytesRead;
               ftStatus = ftHandle.GetRxBytesAvailable(ref rxBytes);
               if( ftStatus != FTDI.FT_STATUS.FT_OK ) {
                 Debug.WriteLine("Error: FTDI.GetRxBytesAvailable! [" + ftStatus.ToString() + "]");
                 return(ftStatus);
               }
             }while( rxBytes != 0 );
+            numBytesRead = totalBytesRead;
             
             return ftStatus;
         }
