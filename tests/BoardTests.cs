@@ -40,6 +40,15 @@ public class BoardTests : IDisposable
         return main;
     }
 
+    // Queues writes of 0, 1, ... count - 1 to compare register 1, 15 bytes each.
+    void QueueCompareWrites(uint count)
+    {
+        for (uint i = 0; i < count; i++)
+        {
+            board.Write_REG(board.WRCMP1, i);
+        }
+    }
+
     // With stop set, main takes the board and returns at once, so its waits can be called.
     samplePCL6115EV2S JoinedSample()
     {
@@ -173,10 +182,7 @@ public class BoardTests : IDisposable
     [Fact]
     public void Queue_drops_the_rest_of_a_batch_once_it_overflows()
     {
-        for (uint i = 0; i < 68; i++)
-        {
-            board.Write_REG(board.WRCMP1, i);      // 67 writes fit
-        }
+        QueueCompareWrites(68);                    // 67 writes fit
         board.Write_COM(83);                       // would fit, but the batch has overflowed
         board.SendUsb();
         Assert.Equal(66u, Read(board.RRCMP1));
@@ -189,26 +195,17 @@ public class BoardTests : IDisposable
     [Fact]
     public void Commands_and_reads_fit_behind_a_nearly_full_queue()
     {
-        for (uint i = 0; i < 61; i++)
-        {
-            board.Write_REG(board.WRCMP1, i);      // 915 bytes
-        }
+        QueueCompareWrites(61);                    // 915 bytes
         for (int i = 0; i < 10; i++)
         {
             board.Write_COM(73);                   // 9 fit, up to 1014 bytes
         }
         board.SendUsb();
         Assert.Equal(60u, Read(board.RRCMP1));
-        for (uint i = 0; i < 67; i++)
-        {
-            board.Write_REG(board.WRCMP1, i);      // 1005 bytes
-        }
+        QueueCompareWrites(67);                    // 1005 bytes
         Assert.Equal(0x08u, MainStatus());
         Assert.Equal(66u, Read(board.RRCMP1));
-        for (uint i = 0; i < 66; i++)
-        {
-            board.Write_REG(board.WRCMP1, i);      // 990 bytes
-        }
+        QueueCompareWrites(66);                    // 990 bytes
         board.Write_COM(73);
         board.Write_COM(73);                       // 1012 bytes
         Assert.Equal(65u, Read(board.RRCMP1));
