@@ -18,7 +18,7 @@ namespace PCL6115_EV2S
             ftStatus = ftHandle.OpenByDescription(description);
             // Success is judged by IsOpen rather than by the returned status.
             if (ftHandle.IsOpen == false) {
-              Debug.WriteLine("Error: FTDI.penByDescription! [ " + ftStatus.ToString() + " ]");
+              Debug.WriteLine("Error: FTDI.OpenByDescription! [ " + ftStatus.ToString() + " ]");
               return ftStatus;
             }
 
