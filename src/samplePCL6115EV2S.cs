@@ -102,8 +102,8 @@ namespace PCL6115_EV2S
             uint REG_09 = 0;
             // Starting from ~WaitValue makes the masked test fail, so the status is read at least
             // once. For example, ~0x08 & 0x0B = 0x03.
-            uint valid = ~WaitValue;
-            while ((valid & mask) != WaitValue)
+            uint currentValue = ~WaitValue;
+            while ((currentValue & mask) != WaitValue)
             {
                 CheckWindowsEvent();
                 if (!hPCL6115.PCL6115EV_stop)
@@ -111,11 +111,11 @@ namespace PCL6115_EV2S
                     hPCL6115.Read_STATUS(ref REG_08, ref REG_09);
                     if (type == 0)
                     {
-                        valid = REG_08;
+                        currentValue = REG_08;
                     }
                     else
                     {
-                        valid = REG_09;
+                        currentValue = REG_09;
                     }
                 }
                 else
